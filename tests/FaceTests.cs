@@ -67,6 +67,43 @@ namespace FaceTool.Tests
 			Assert.InRange(c.R, 150, 254);
 		}
 
+		/// <summary>
+		/// The mean row of the dark pixels within 8 columns of pX, in the top half of the frame.
+		/// </summary>
+		private static double EyeRow(Bitmap pImage, int pX)
+		{
+			double sum = 0;
+			int count = 0;
+			for (int y = 0; y < pImage.Height / 2; y++)
+			{
+				for (int x = pX - 8; x <= pX + 8; x++)
+				{
+					if (pImage.GetPixel(x, y).R < 100)
+					{
+						sum += y;
+						count++;
+					}
+				}
+			}
+			return sum / count;
+		}
+
+		[Fact]
+		public void FormatLevelsEyesTiltedEitherWay()
+		{
+			FaceSettings set = GoldenRatio(false);
+			// 160 px apart at 30 degrees below and above the left eye.
+			foreach (int rightY in new[] { 280, 120 })
+			{
+				Face face = Photo(100, 200, 239, rightY);
+
+				face.Format(set);
+
+				Assert.InRange(EyeRow(face.Final, set.Margin), set.Top - 1, set.Top + 1);
+				Assert.InRange(EyeRow(face.Final, set.Margin + set.DBE), set.Top - 1, set.Top + 1);
+			}
+		}
+
 		[Fact]
 		public void EqualizeStretchesBackgroundToWhite()
 		{
