@@ -78,6 +78,8 @@ namespace FaceTool
 			// Appended last, so the left eye lands at (Margin, Top) in the output frame.
 			g.TranslateTransform(pSet.Margin, pSet.Top, System.Drawing.Drawing2D.MatrixOrder.Append);
 			g.DrawImage(Original, new Rectangle(0, 0, Original.Width, Original.Height), 0, 0, Original.Width, Original.Height, GraphicsUnit.Pixel, atr);
+			g.Dispose();
+			atr.Dispose();
 
 			if (pSet.Equalize)
 			{
