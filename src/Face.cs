@@ -90,38 +90,38 @@ namespace FaceTool
 		private void HistogramEqualization(Bitmap pImage)
 		{
 			// Each key is a grey level, and its value is the share of pixels having that level.
-			SortedList<byte, double> s1 = new SortedList<byte, double>(); // W pierwszej kolejnosci Pr = n/N
-			SortedList<byte, double> s2 = new SortedList<byte, double>(); // W drugiej kolejnosci Sk = Sk + Sk-1
+			SortedList<byte, double> shares = new SortedList<byte, double>(); // W pierwszej kolejnosci Pr = n/N
+			SortedList<byte, double> cumulative = new SortedList<byte, double>(); // W drugiej kolejnosci Sk = Sk + Sk-1
 			byte b;
 			// Only the red channel is read, because the grey matrix makes all three channels
 			// equal.
-			int width = pImage.Width, height = pImage.Height, len = width * height, s3;
+			int width = pImage.Width, height = pImage.Height, len = width * height, level;
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
 				{
 					Color c = pImage.GetPixel(x, y);
 					b = c.R;
-					if (s1.ContainsKey(b))
+					if (shares.ContainsKey(b))
 					{
-						s1[b] += 1.0 / len;
+						shares[b] += 1.0 / len;
 						continue;
 					}
-					s1.Add(b, 1.0 / len);
+					shares.Add(b, 1.0 / len);
 				}
 			}
 			// Cumulative sums in key order, so the highest present level maps to 255.
-			s2.Add(s1.Keys[0], s1.Values[0]);
-			for (int i = 1; i < s1.Count; ++i)
+			cumulative.Add(shares.Keys[0], shares.Values[0]);
+			for (int i = 1; i < shares.Count; ++i)
 			{
-				s2.Add(s1.Keys[i], s1.Values[i] + s2.Values[i - 1]);
+				cumulative.Add(shares.Keys[i], shares.Values[i] + cumulative.Values[i - 1]);
 			}
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
 				{
-					s3 = Convert.ToInt32(Math.Round(s2[pImage.GetPixel(x, y).R] * 255));
-					pImage.SetPixel(x, y, Color.FromArgb(s3, s3, s3));
+					level = Convert.ToInt32(Math.Round(cumulative[pImage.GetPixel(x, y).R] * 255));
+					pImage.SetPixel(x, y, Color.FromArgb(level, level, level));
 				}
 			}
 		}
