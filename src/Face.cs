@@ -66,10 +66,10 @@ namespace FaceTool
 			var y = Math.Abs(RightY - LeftY);
 			// Distance is rounded to whole pixels; when both eyes share a point it is 0 and the
 			// later divisions yield NaN or infinity.
-			var x = dbe = GetDistance2D(RightX, RightY, LeftX, LeftY);
+			dbe = GetDistance2D(RightX, RightY, LeftX, LeftY);
 			// Asin of the vertical offset over the eye distance gives the tilt; the sign is
 			// flipped when the left eye sits higher, so rotation levels the eyes.
-			var angle = LeftY < RightY ? -1d * RadianToDegree(Math.Asin(y / x)) : RadianToDegree(Math.Asin(y / x));
+			var angle = LeftY < RightY ? -1d * RadianToDegree(Math.Asin(y / dbe)) : RadianToDegree(Math.Asin(y / dbe));
 			g.RotateTransform(Convert.ToSingle(angle), System.Drawing.Drawing2D.MatrixOrder.Append);
 			// Scales the measured eye spacing to the configured one, e.g. DBE 100 over a measured
 			// 50 doubles the image.
