@@ -134,10 +134,10 @@ namespace FaceTool
 
 		private int GetDistance2D(int x1, int y1, int x2, int y2)
 		{
-			var zadX = Math.Pow(x2 - x1, 2);
-			var zadY = Math.Pow(y2 - y1, 2);
+			var squareX = Math.Pow(x2 - x1, 2);
+			var squareY = Math.Pow(y2 - y1, 2);
 
-			return Convert.ToInt32(Math.Sqrt(zadX + zadY));
+			return Convert.ToInt32(Math.Sqrt(squareX + squareY));
 		}
 
 		private double RadianToDegree(double angle)
